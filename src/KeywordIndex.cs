@@ -46,7 +46,7 @@ internal class KeywordIndex
 		{
 			// Output name is the application value followed by "_index.xml"; write errors are only
 			// printed.
-			XmlTextWriter xmlS = new XmlTextWriter(sourcePath+"\\"+application+"_index.xml",null);  //create destination file.
+			XmlTextWriter xmlS = new XmlTextWriter(sourcePath+Path.DirectorySeparatorChar+application+"_index.xml",null);  //create destination file.
 			xmlS.WriteStartDocument();   //xml decleration
 			xmlS.WriteStartElement("Keywords");    //root
 			printKeywords(keywords,xmlS);  //method to write all nodes
@@ -69,7 +69,7 @@ internal class KeywordIndex
 			{
 				// Path joins sourcePath and module with no separator, so sourcePath must end with
 				// one; each query reopens the file.
-				Xreader = new XmlTextReader(File.OpenRead(sourcePath+module+"\\"+sfb.files[fileIndex].ToString()));
+				Xreader = new XmlTextReader(File.OpenRead(sourcePath+module+Path.DirectorySeparatorChar+sfb.files[fileIndex].Name));
 				Xreader.XmlResolver =null;
 				getKeywords(fileIndex,module,Xreader,Entry.Key.ToString(),Entry.Value.ToString());  //put in recursive method to get all children and add keywords.
 				Xreader.Close();  //close stream to file after finished searching
@@ -129,7 +129,7 @@ internal class KeywordIndex
 					
 					// With no heading found, the topic ID is empty and the link ends in a bare
 					// '#'.
-					this.addKwEntry(Keys.Current.Value,fileTitle,module+"\\"+sfb.files[fileIndex].ToString()+"#"+topicID,keywords);
+					this.addKwEntry(Keys.Current.Value,fileTitle,module+"\\"+sfb.files[fileIndex].Name+"#"+topicID,keywords);
 				}
 			}
 		}

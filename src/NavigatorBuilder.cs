@@ -140,13 +140,12 @@ namespace etaxHelpUtility
             buildJavaScript(writer, javaScript);
 
             // Only the file name is written into the page, so the index and contents XML must sit
-            // beside the generated HTML. Only backslashes are split, so a path with forward
-            // slashes is written out whole.
-            string[] indexPathSeparated = _pathToIndexFile.Split(new char[] { '\\' });
+            // beside the generated HTML. Paths are split on the platform's separator.
+            string[] indexPathSeparated = _pathToIndexFile.Split(new char[] { Path.DirectorySeparatorChar });
             string indexPath = indexPathSeparated[indexPathSeparated.Length - 1];
 
 
-            string[] contentsPathSeparated = _pathToContentsFile.Split(new char[] { '\\' });
+            string[] contentsPathSeparated = _pathToContentsFile.Split(new char[] { Path.DirectorySeparatorChar });
             string contentsPath = contentsPathSeparated[contentsPathSeparated.Length - 1];
 
             buildJavaScript(writer, new string[] {  "indexSourceFile = \"" + indexPath + "\";",

@@ -99,7 +99,7 @@ namespace etaxHelpUtility
         {
             for (int i = 0; i < modules.Length; i++)
             {
-                string sPath = sourcePath + modules[i] + @"\";
+                string sPath = sourcePath + modules[i] + Path.DirectorySeparatorChar;
                 // Module names are the keys, so a duplicate module in the config throws before its
                 // index is built.
                 searchFiles.Add(modules[i], new searchFileBuilder(sPath, modules[i]));

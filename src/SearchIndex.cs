@@ -247,7 +247,7 @@ namespace etaxHelpUtility
 
 		private void exportkeywords()
 		{
-			TextWriter output = new StreamWriter(sourcePath + "\\searchindex.js");
+			TextWriter output = new StreamWriter(sourcePath + Path.DirectorySeparatorChar + "searchindex.js");
 
 			output.WriteLine("indexArray[\"" + module + "\"]=new Array();");
 
