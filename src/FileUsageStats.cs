@@ -20,8 +20,8 @@ internal class FileUsageReport
         this.modules=modules;
         this.targetFilePath=targetFilePath;  //destination for output file
         etaxSoucePath=appSourcePath;  //directory of etax v2008 source
-        // Backslash separator here but "/" for module folders below; both work on Windows.
-        tableOfContents=sourcePath+"\\contents.xml"; //where the table of contents is
+        // The platform's separator here but "/" for module folders below; both work on Windows.
+        tableOfContents=sourcePath+Path.DirectorySeparatorChar+"contents.xml"; //where the table of contents is
         ContentFiles = new ArrayList();
         // Module folders are scanned once at construction, so files added later are not reported.
         GetAllContentFiles();

@@ -532,6 +532,7 @@ namespace etaxHelpUtility
 			this.btnTocConvert.Size = new System.Drawing.Size(144, 32);
 			this.btnTocConvert.TabIndex = 17;
 			this.btnTocConvert.Text = "Convert ToC";
+			this.btnTocConvert.Click += new System.EventHandler(this.btnTocConvert_Click);
 			// 
 			// tabPage1
 			// 
@@ -797,7 +798,7 @@ namespace etaxHelpUtility
 				{
 					// Table of contents files sit one level above the module directory. A missing
 					// one is reported by processFile and the loop continues.
-					FileInfo fInfo = new FileInfo(dInfo.Parent.FullName + "\\" + s + "_contents.xml");
+					FileInfo fInfo = new FileInfo(dInfo.Parent.FullName + Path.DirectorySeparatorChar + s + "_contents.xml");
 					processFile(fInfo, topicID);
 				}
 				
@@ -867,9 +868,9 @@ namespace etaxHelpUtility
 
 		private int returnOldMapID(string topicID, string module)
 		{
-			// This keeps the map file's directory including the trailing backslash. For example,
+			// This keeps the map file's directory including the trailing separator. For example,
 			// "C:\help\map.xml" gives "C:\help\", and the module's .hh file is read from there.
-			string mapPath = mapFilePath.Substring(0, mapFilePath.LastIndexOf("\\") + 1);
+			string mapPath = mapFilePath.Substring(0, mapFilePath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 			int mapID = 0;
 			try
 			{
@@ -965,7 +966,7 @@ namespace etaxHelpUtility
 				}
 				else
 				{
-					filePath = sourcePath + lbl_module.Text + "\\" + f;
+					filePath = sourcePath + lbl_module.Text + Path.DirectorySeparatorChar + f;
 				}
 				// The whole file is copied to temp.xml with only line n altered, then swapped in.
 				// The file must not change between search and replace, or n points at the wrong
