@@ -16,7 +16,7 @@ public class ListViewSorter : IComparer
 		ListViewItem itemX = (ListViewItem)x;
 		ListViewItem itemY = (ListViewItem)y;
 		int result = string.Compare(itemX.SubItems[ByColumn].Text, itemY.SubItems[ByColumn].Text);
-		if (itemX.ListView != null && itemX.ListView.Sorting == SortOrder.Descending)
+		if (itemX.ListView.Sorting == SortOrder.Descending)
 		{
 			result = -result;
 		}
