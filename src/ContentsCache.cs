@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Xml;
 using System.IO;
+using System.Web;
 
 namespace etaxHelpUtility;
 
@@ -136,20 +137,21 @@ public class ContentsCacheBuilder
 	/// </summary>
 	private void outputContentsCache()
 	{
-		// Keys and titles are written unescaped, so a quote or backslash in a title breaks the
-		// generated script.
+		// Keys and titles are escaped for the script's double-quoted strings, so a quote or
+		// backslash in a title stays part of the title.
 		TextWriter contentsFile= new StreamWriter(_destinationFile);
 		contentsFile.WriteLine("var contentCache = new Array()");
 		
 		foreach(DictionaryEntry entry in _contentsCache)
 		{
-			contentsFile.WriteLine("contentCache[\""+entry.Key+"\"]=new Array()");
+			string url = HttpUtility.JavaScriptStringEncode(entry.Key.ToString());
+			contentsFile.WriteLine("contentCache[\""+url+"\"]=new Array()");
 			SortedList urlAnchor = (SortedList) entry.Value;
 			foreach(DictionaryEntry childEntry in urlAnchor)
 			{
 				// The null first element is a placeholder the page script expects before the title
 				// path.
-				contentsFile.Write("contentCache[\""+entry.Key+"\"][\""+childEntry.Key+"\"]=new Array(null,new Array(");
+				contentsFile.Write("contentCache[\""+url+"\"][\""+HttpUtility.JavaScriptStringEncode(childEntry.Key.ToString())+"\"]=new Array(null,new Array(");
 				bool firstLoop = true;
 				foreach(string pathEntry in (string[]) childEntry.Value)
 				{
@@ -157,7 +159,7 @@ public class ContentsCacheBuilder
 						contentsFile.Write(",");
 					firstLoop=false;
 
-					contentsFile.Write("\""+pathEntry+"\"");
+					contentsFile.Write("\""+HttpUtility.JavaScriptStringEncode(pathEntry)+"\"");
 				}
 				contentsFile.WriteLine("))");
 			}

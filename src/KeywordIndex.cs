@@ -46,7 +46,7 @@ internal class KeywordIndex
 		{
 			// Output name is the application value followed by "_index.xml"; write errors are only
 			// printed.
-			XmlTextWriter xmlS = new XmlTextWriter(sourcePath+Path.DirectorySeparatorChar+application+"_index.xml",null);  //create destination file.
+			using XmlTextWriter xmlS = new XmlTextWriter(sourcePath+Path.DirectorySeparatorChar+application+"_index.xml",null);  //create destination file.
 			xmlS.WriteStartDocument();   //xml decleration
 			xmlS.WriteStartElement("Keywords");    //root
 			printKeywords(keywords,xmlS);  //method to write all nodes
@@ -61,7 +61,7 @@ internal class KeywordIndex
 
 	private void processFile(int fileIndex,string module)
 	{
-		XmlTextReader Xreader;
+		XmlTextReader Xreader = null;
 		try
 		{
 			//Pass queries instead of base query
@@ -77,9 +77,10 @@ internal class KeywordIndex
 		}
 		catch(Exception e)
 		{
-			// An unreadable file is reported and skipped, so the index is built from the remaining
-			// files.
+			// An unreadable file is reported, closed and skipped, so the index is built from the
+			// remaining files.
 			Console.WriteLine(e.Message);
+			Xreader?.Close();
 		}
 	}
 	
@@ -150,7 +151,10 @@ internal class KeywordIndex
 			//string[0] will always have a value.
 			if(kwList.Length == 1)
 			{
-				((Keyword)dest[kwList[0]]).entries.Add(link,topicName);
+				// A link already filed under this keyword keeps its first title; the link leads to
+				// that topic.
+				if(!((Keyword)dest[kwList[0]]).entries.ContainsKey(link))
+					((Keyword)dest[kwList[0]]).entries.Add(link,topicName);
 			}
 			else	//no => go into subsort
 			{

@@ -60,14 +60,13 @@ namespace etaxHelpUtility
                     isServer = true;
                 }
             }
-            // The output file is opened before the page is built, so a failure during the build
-            // leaves it open and truncated. The page is built into memory first and written in one
-            // call.
-            StreamWriter sr = new StreamWriter(_pathToOutputHtmlFile);
+            // The page is built into memory first, and the output file is opened only to write it
+            // in one call, so a failure during the build leaves the earlier file as it was.
             StringBuilder stringBuilder = new StringBuilder();
             StringWriter stringWriter = new StringWriter(stringBuilder);
             HtmlTextWriter writer = new HtmlTextWriter(stringWriter);
             buildHTMLPage(writer);
+            StreamWriter sr = new StreamWriter(_pathToOutputHtmlFile);
             sr.Write(stringBuilder.ToString());
             sr.Close();
         }
@@ -217,8 +216,6 @@ namespace etaxHelpUtility
                 writer.WriteLine();
             }
 
-            // No index div is built here, even though buildIndexDiv exists. The Index tab's
-            // changePage('index') target is therefore not in this page.
             buildTabCells(writer, "60", "Search");
             writer.AddAttribute(HtmlTextWriterAttribute.Class, "fillerCell");
             writer.RenderBeginTag(HtmlTextWriterTag.Td);
@@ -228,6 +225,11 @@ namespace etaxHelpUtility
             writer.RenderEndTag();
             writer.WriteLine();
             buildContentsDiv(writer);
+            // The Index tab's changePage('index') target: the keyword index, read from the index
+            // file.
+            if (!isServer) {
+                buildIndexDiv(writer);
+            }
             buildSearchDiv(writer);
             writer.RenderEndTag();
             writer.RenderEndTag();

@@ -38,7 +38,7 @@ namespace etaxHelpUtility
 		{
 			// The first line of searchfiles.js is kept whole as files[0] and is never indexed;
 			// page ids start at 1, so a Count of 1 means the list names no pages.
-			TextReader input = new StreamReader(sourcePath + "searchfiles.js");
+			using TextReader input = new StreamReader(sourcePath + "searchfiles.js");
 			string buffer;
 
 			while((buffer = input.ReadLine()) != null)
@@ -86,7 +86,7 @@ namespace etaxHelpUtility
 
 				try
 				{
-					XmlTextReader xmlIn = new XmlTextReader(sourcePath + fileName);
+					using XmlTextReader xmlIn = new XmlTextReader(sourcePath + fileName);
 					// With no resolver, DTDs and external entities are not fetched from disk or
 					// network.
 					xmlIn.XmlResolver = null;
@@ -111,7 +111,7 @@ namespace etaxHelpUtility
 
 									try
 									{
-										XmlTextReader refIn = new XmlTextReader(sourcePath + @"../reference.xml");
+										using XmlTextReader refIn = new XmlTextReader(sourcePath + @"../reference.xml");
 										refIn.XmlResolver = null;
 										while(refIn.Read())
 										{
@@ -258,6 +258,7 @@ namespace etaxHelpUtility
 
 			bool noLetter = true;
 
+			// Words are written into double-quoted strings, with any backslash in them escaped.
 			foreach(DictionaryEntry item in keywords)
 			{
 				if (item.Key.ToString().IndexOf("'") != -1)
@@ -267,11 +268,13 @@ namespace etaxHelpUtility
 				{
 					if (item.Key.ToString().ToLower().StartsWith("a"))
 					{
-						output.WriteLine(");");
+						// The misc array is closed only when it was opened.
+						if (!noLetter)
+							output.WriteLine(");");
 						currIndex = 'a';
 						pageIndex = 'b';
 						output.Write("indexArray[\"" + module + "\"][\"" + currIndex + "\"]=new Array(");
-						output.Write("[\"" + item.Key + "\",[" + IntArrayListToString((ArrayList)item.Value) + "]]");
+						output.Write("[\"" + item.Key.ToString().Replace("\\", "\\\\") + "\",[" + IntArrayListToString((ArrayList)item.Value) + "]]");
 					}
 					else
 					{
@@ -285,7 +288,7 @@ namespace etaxHelpUtility
 							output.Write(",");
 						}
 
-						output.Write("[\"" + item.Key + "\",[" + IntArrayListToString((ArrayList)item.Value) + "]]");
+						output.Write("[\"" + item.Key.ToString().Replace("\\", "\\\\") + "\",[" + IntArrayListToString((ArrayList)item.Value) + "]]");
 					}
 				}
 				else
@@ -293,8 +296,10 @@ namespace etaxHelpUtility
 					bool flag = false;
 
 					// Each skipped letter gets its own empty array, so every letter from a up to
-					// the current key's first letter is defined.
-					while (!item.Key.ToString().ToLower().StartsWith(currIndex.ToString()))
+					// the current key's first letter is defined. A key is compared with the next
+					// letter in the list's own order, so one starting with another letter (such as
+					// an accented one) stays with the letter it sorts beside, and z is the last.
+					while (currIndex < 'z' && string.Compare(item.Key.ToString(), ((char)(currIndex + 1)).ToString(), true) >= 0)
 					{
 						flag = true;
 						output.WriteLine(");");
@@ -307,7 +312,7 @@ namespace etaxHelpUtility
 					{
 						output.Write(",");
 					}
-					output.Write("[\"" + item.Key  + "\",[" + IntArrayListToString((ArrayList)item.Value) + "]]");
+					output.Write("[\"" + item.Key.ToString().Replace("\\", "\\\\") + "\",[" + IntArrayListToString((ArrayList)item.Value) + "]]");
 				}
 			}
 			output.WriteLine(")");

@@ -20,7 +20,7 @@ public class BuildFixture
 		Help = work + "/Help/";
 		TestFiles.Write(Help + "etax/intro.xml", "<Topic xmlns=\"http://a\">\n<Section>\n"
 			+ "<Heading1 topicID=\"1001\">Income tax</Heading1>\n"
-			+ "<Keywords><Keyword>tax>income</Keyword><Keyword>wages</Keyword></Keywords>\n"
+			+ "<Keywords><Keyword>tax>income</Keyword><Keyword>wages</Keyword><Keyword>wages</Keyword><Keyword>pay</Keyword></Keywords>\n"
 			+ "<Para>Wages are income.</Para><Reference><gst/></Reference>\n</Section>\n</Topic>");
 		TestFiles.Write(Help + "etax/shared.xml", "<Topic xmlns=\"http://a\">\n<Section>\n"
 			+ "<Heading1 topicID=\"1002\">Shared</Heading1><SubHeading1>Common part</SubHeading1>\n"
@@ -32,6 +32,7 @@ public class BuildFixture
 		TestFiles.Write(Help + "contents.xml", "<Contents><Book><B-Title>Tax</B-Title>"
 			+ "<Page><P-Title>Intro</P-Title><P-Link>etax/intro.xml</P-Link></Page>"
 			+ "<Book><B-Title>Family</B-Title><Page><P-Title>Family</P-Title><P-Link>ftb/family.xml#2001</P-Link></Page></Book>"
+			+ "<Book><B-Title>Rates \"A\\B\"</B-Title><Page><P-Title>Rates</P-Title><P-Link>etax/rates.xml</P-Link></Page></Book>"
 			+ "</Book></Contents>");
 		Output = StartTests.RunBuild(work);
 	}
@@ -59,6 +60,8 @@ public class BuildTests : IClassFixture<BuildFixture>
 
 		string index = File.ReadAllText(help + "etax/searchindex.js");
 		Assert.StartsWith("indexArray[\"etax\"]=new Array();", index);
+		// No word sorts before "a", so no misc array is opened and none is closed.
+		Assert.StartsWith("indexArray[\"etax\"][\"a\"]=new Array([", File.ReadAllLines(help + "etax/searchindex.js")[1]);
 		Assert.Contains("indexArray[\"etax\"][\"g\"]=new Array([\"Goods\",[" + intro + "]]);", index);
 		Assert.Contains("[\"Wages\",[" + intro + "]]", index);
 		Assert.True(File.Exists(help + "ftb/searchindex.js"));
@@ -76,6 +79,8 @@ public class BuildTests : IClassFixture<BuildFixture>
 		Assert.Equal(2, wages.Count);
 		Assert.Equal(@"etax\intro.xml#1001", wages[0].InnerText);
 		Assert.Equal(@"etax\shared.xml#1002", wages[1].InnerText);
+		// A keyword repeated for one topic is filed once, and the keywords after it are kept.
+		Assert.Equal(@"etax\intro.xml#1001", index.SelectSingleNode("/Keywords/keyword[name='pay']/entry/link").InnerText);
 	}
 
 	[Fact]
@@ -97,6 +102,9 @@ public class BuildTests : IClassFixture<BuildFixture>
 		Assert.Contains("<script type=\"text/javascript\" src=\"content_cache.js\"></script>", page);
 		Assert.Contains("includejs('ftb/searchindex.js')", page);
 		Assert.Contains("<abbr title=\"Tax\">Tax</abbr>", page);
+		// The Index tab's panel holds the keyword index.
+		Assert.Contains("<div id=\"index\"", page);
+		Assert.Contains("href=\"etax\\intro.xml#1001\"><abbr title=\"pay\">", page);
 		Assert.DoesNotContain("Family", page);
 	}
 
@@ -107,5 +115,7 @@ public class BuildTests : IClassFixture<BuildFixture>
 		Assert.Equal("var contentCache = new Array()", lines[0]);
 		Assert.Contains("contentCache[\"etax/intro.xml\"][\"\"]=new Array(null,new Array(\"Tax\"))", lines);
 		Assert.Contains("contentCache[\"ftb/family.xml\"][\"2001\"]=new Array(null,new Array(\"Family\",\"Tax\"))", lines);
+		// Quotes and backslashes in a title are escaped within the script's strings.
+		Assert.Contains("contentCache[\"etax/rates.xml\"][\"\"]=new Array(null,new Array(\"Rates \\\"A\\\\B\\\"\",\"Tax\"))", lines);
 	}
 }
