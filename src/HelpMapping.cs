@@ -36,7 +36,7 @@ internal class HelpMapping
 	private void createMapFile()
 	{
 		//Create destination stream for mapping file.
-		XmlTextWriter outPutMapNav = new XmlTextWriter(targetFilePath,null);
+		using XmlTextWriter outPutMapNav = new XmlTextWriter(targetFilePath,null);
 		
 		//fmt
 		outPutMapNav.Formatting=Formatting.Indented;
@@ -70,7 +70,7 @@ internal class HelpMapping
 				filename=str+"/"+file.Name;
 					
 				//create stream to read files
-				XmlTextReader reader = new XmlTextReader(file.FullName);
+				using XmlTextReader reader = new XmlTextReader(file.FullName);
 				// A null resolver stops external DTDs and entities from being fetched while
 				// reading content files.
 				reader.XmlResolver =null;
@@ -107,7 +107,7 @@ internal class HelpMapping
 					if(iFile.toModule == str)
 					{
 						filename=iFile.fromModule+"/"+iFile.filename;
-						XmlTextReader reader = new XmlTextReader(sourcePath+"/"+iFile.fromModule+"/"+iFile.filename);
+						using XmlTextReader reader = new XmlTextReader(sourcePath+"/"+iFile.fromModule+"/"+iFile.filename);
 						reader.XmlResolver =null;
 
 						while(reader.Read())

@@ -108,7 +108,9 @@ namespace etaxHelpUtility
         }
 
         public static void hideConsoleWindow(string title) {
-            IntPtr consoleHandle = FindWindow(title, null);
+            // The console window's text is this console's title, so a console window of another
+            // program is not taken for it.
+            IntPtr consoleHandle = FindWindow(title, Console.Title);
             if (consoleHandle != IntPtr.Zero) {
                 //The command window has been found, hide it.
                 ShowWindow(consoleHandle, 0);
@@ -123,8 +125,8 @@ namespace etaxHelpUtility
             DirectoryInfo dirInfo = new DirectoryInfo(sourcePath);
             files = dirInfo.GetFiles("*.xml");
             // The file is overwritten each build. The first line resets the module's entry, and
-            // the rows below are numbered from 1.
-            TextWriter tw = new StreamWriter(sourcePath + "searchfiles.js");
+            // the rows below are numbered from 1. It is closed even when a heading cannot be read.
+            using TextWriter tw = new StreamWriter(sourcePath + "searchfiles.js");
             // reset the file into a "clean" state
             tw.WriteLine("filesArray[\"" + module + "\"] = new Array;");
 
@@ -142,7 +144,7 @@ namespace etaxHelpUtility
         private string getHeading1(string file)
         {
             string output = string.Empty;
-            XmlTextReader reader = new XmlTextReader(file);
+            using XmlTextReader reader = new XmlTextReader(file);
 
             // Turn off the xml resolver so that the document's DTD doesn't have to be located in order
             // to use the XmlTextReader
@@ -170,9 +172,14 @@ namespace etaxHelpUtility
             output = output.Replace("’", "'");
             output = output.Replace("“", "\"");
             output = output.Replace("”", "\"");
+            // Backslashes are escaped first, before the escapes below add their own, and line
+            // breaks are escaped so that each row stays on one line.
+            output = output.Replace("\\", "\\\\");
+            output = output.Replace("\r", "\\r");
+            output = output.Replace("\n", "\\n");
             output = output.Replace(")", "\\)");
             // Double quotes are escaped last because the title goes inside a double-quoted
-            // JavaScript string. Backslashes in the text are not escaped.
+            // JavaScript string.
             output = output.Replace("\"", "\\\"");
 
             return output;
