@@ -128,11 +128,11 @@ namespace etaxHelpUtility
 		private void button1_Click(object sender, System.EventArgs e)
 		{
 			listBox1.Items.Clear();
-			HelpMapping helpMapping = new HelpMapping(sourcePath, modules, mapFilePath);
 			try
 			{
-				// Any parse or lookup error leaves the list empty without a message. For example,
-				// this happens when either box is empty.
+				// Any map, parse or lookup error leaves the list empty without a message. For
+				// example, this happens when either box is empty or a module folder is missing.
+				HelpMapping helpMapping = new HelpMapping(sourcePath, modules, mapFilePath);
 				int[] mapIDs = helpMapping.getNextMapIDs(int.Parse(textBox1.Text), int.Parse(textBox2.Text));
 				foreach (int id in mapIDs)
 				{
@@ -715,14 +715,20 @@ namespace etaxHelpUtility
 			// The old map ID controls are reset so nothing from an earlier search is offered as a
 			// replacement.
 			rad_oldMapID.Checked = false;
-			HelpMapping helpMapping = new HelpMapping(sourcePath,modules, mapFilePath);
+			HelpMapping helpMapping = null;
 			
 			try
 			{
+				helpMapping = new HelpMapping(sourcePath,modules, mapFilePath);
 				helpMapping.createSystemArray(true);
 				MessageBox.Show("All topicIDs are valid!");
 			}
-			//When the check fails, the new XmlException will contain the mapping info in the form of an element
+			// Any other failure, such as a missing folder or a malformed file, is shown as it is.
+			catch(Exception exc) when (exc.GetType() != typeof(Exception))
+			{
+				MessageBox.Show(exc.Message);
+			}
+			//When a topicID is not a number, the check's Exception holds its map element as the message
 			catch(Exception exc)
 			{
 				// The message is parsed as a single XML element, and only its id and url
@@ -754,6 +760,7 @@ namespace etaxHelpUtility
 				if (oldMapID != 0)
 				{
 					txt_oldMapID.Text = oldMapID.ToString();
+					rad_oldMapID.Enabled = true;
 					rad_oldMapID.Checked = true;
 				}
 				else
@@ -972,10 +979,12 @@ namespace etaxHelpUtility
 				// The file must not change between search and replace, or n points at the wrong
 				// line.
 				string tempFilePath = sourcePath + "temp.xml";
-				StreamReader sReader = new StreamReader(filePath);
-				StreamWriter sWriter = new StreamWriter(tempFilePath);
+				StreamReader sReader = null;
+				StreamWriter sWriter = null;
 				try
 				{
+					sReader = new StreamReader(filePath);
+					sWriter = new StreamWriter(tempFilePath);
 					int lineNum = 0;
 					string line;
 					while ((line = sReader.ReadLine()) != null)
@@ -1022,8 +1031,8 @@ namespace etaxHelpUtility
 				}
 				catch(Exception exc)
 				{
-					sReader.Close();
-					sWriter.Close();
+					sReader?.Close();
+					sWriter?.Close();
 					MessageBox.Show(exc.Message);
 				}
 			}
@@ -1127,7 +1136,16 @@ namespace etaxHelpUtility
 					
 					foreach (FileInfo fInfo in fileList)
 					{
-						findTopicIDs(fInfo, dupModule);
+						// A malformed file is reported and skipped, and the remaining files are
+						// still searched.
+						try
+						{
+							findTopicIDs(fInfo, dupModule);
+						}
+						catch(Exception exc)
+						{
+							MessageBox.Show("Error finding topicIDs in file:\n" + fInfo.Name + "\n" + exc.Message);
+						}
 					}
 
 				}
@@ -1146,7 +1164,7 @@ namespace etaxHelpUtility
 		
 		private void findTopicIDs(FileInfo searchFile, string dupModule)
 		{
-			XmlTextReader xReader = new XmlTextReader(searchFile.FullName);
+			using XmlTextReader xReader = new XmlTextReader(searchFile.FullName);
 			xReader.XmlResolver = null;
 			while (xReader.Read()) 
 			{                
@@ -1247,7 +1265,7 @@ namespace etaxHelpUtility
 			{
 				MessageBox.Show(emptyResults);
 			}
-			if (ui_lsv_miscResults.Items.Count == 0)
+			else if (ui_lsv_miscResults.Items.Count == 0)
 			{
 				MessageBox.Show(emptyResults);
 			}
@@ -1490,7 +1508,17 @@ namespace etaxHelpUtility
 
 		private void linkTest(bool isPreConvert, string okMessage)
 		{
-			HelpMapping mapping = new HelpMapping(sourcePath,modules, mapFilePath);
+			HelpMapping mapping;
+			// A missing folder or malformed file that stops the map from being built is reported.
+			try
+			{
+				mapping = new HelpMapping(sourcePath,modules, mapFilePath);
+			}
+			catch(Exception exc)
+			{
+				MessageBox.Show("LinkTest error\n" + exc.Message);
+				return;
+			}
 
 			// The column count matches the five-entry arrays written by findLinkRefs.
 			setMiscResultsCols(new string[] {"File", "Line #", "Tag", "Error", "Text"});
@@ -1598,7 +1626,8 @@ namespace etaxHelpUtility
 		}
 
 		private void ui_lsv_fileusage_ColumnClick(object sender, System.Windows.Forms.ColumnClickEventArgs e) {
-			ListViewSorter sorter = new ListViewSorter();
+			// The sorter is kept between clicks, so a second click on its column reverses the order.
+			ListViewSorter sorter = ui_lsv_fileusage.ListViewItemSorter as ListViewSorter ?? new ListViewSorter();
 			ui_lsv_fileusage.ListViewItemSorter = sorter;
 			if(!(ui_lsv_fileusage.ListViewItemSorter is ListViewSorter)) return;
 			sorter = (ListViewSorter)ui_lsv_fileusage.ListViewItemSorter;
@@ -1611,28 +1640,41 @@ namespace etaxHelpUtility
 				ui_lsv_fileusage.Sorting=SortOrder.Descending;
 			}
 			sorter.ByColumn = e.Column;
+			sorter.LastSort = e.Column;
 			ui_lsv_fileusage.Sort();
 		}
 
 		private void btnSaveToCSV_Click(object sender, System.EventArgs e)
 		{
-			// FileMode.Create overwrites any earlier output at this fixed path.
-			FileStream fs=new FileStream("C:\\FileUsageOutput.csv",FileMode.Create);
-			StreamWriter sw =new StreamWriter(fs);
-			
-			sw.Write("Ref in TOC, Ref in Content Files, Ref in Application, File Name, Referencing Files\r\n");
-			foreach (ListViewItem item in ui_lsv_fileusage.Items)
+			FileStream fs=null;
+			// A file that cannot be written is reported, and the stream is closed either way.
+			try
 			{
-				foreach (ListViewItem.ListViewSubItem subitem in item.SubItems)
+				// FileMode.Create overwrites any earlier output at this fixed path.
+				fs=new FileStream("C:\\FileUsageOutput.csv",FileMode.Create);
+				StreamWriter sw =new StreamWriter(fs);
+				
+				sw.Write("Ref in TOC, Ref in Content Files, Ref in Application, File Name, Referencing Files\r\n");
+				foreach (ListViewItem item in ui_lsv_fileusage.Items)
 				{
-					sw.Write(subitem.Text + ", ");
+					foreach (ListViewItem.ListViewSubItem subitem in item.SubItems)
+					{
+						sw.Write(subitem.Text + ", ");
+					}
+					// Line breaks become '|' so each list item stays on one CSV row.
+					sw.Write(item.ToolTipText.Replace("\r\n", "|"));
+					sw.Write("\r\n");
 				}
-				// Line breaks become '|' so each list item stays on one CSV row.
-				sw.Write(item.ToolTipText.Replace("\r\n", "|"));
-				sw.Write("\r\n");
+				sw.Flush();
 			}
-			sw.Flush();
-			fs.Close();
+			catch(Exception exc)
+			{
+				MessageBox.Show(exc.Message);
+			}
+			finally
+			{
+				fs?.Close();
+			}
 		}
 	}  
 }

@@ -47,6 +47,35 @@ public class FormTests : IDisposable
 		button.PerformClick();
 	}
 
+	// Clicks a button whose path shows message boxes, closing each one (Mono's MessageBoxForm keeps
+	// its text in msgbox_text); returns their texts.
+	private List<string> ClickThroughMessages(string name)
+	{
+		List<string> shown = new List<string>();
+		Timer closer = new Timer { Interval = 100 };
+		closer.Tick += (sender, e) =>
+		{
+			foreach (Form open in new ArrayList(Application.OpenForms))
+			{
+				if (open.Modal)
+				{
+					shown.Add((string)open.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(open));
+					open.Close();
+				}
+			}
+		};
+		closer.Start();
+		try
+		{
+			Click(name);
+		}
+		finally
+		{
+			closer.Stop();
+		}
+		return shown;
+	}
+
 	private object Call(string method, params object[] args)
 	{
 		return typeof(topicIDForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
@@ -70,6 +99,12 @@ public class FormTests : IDisposable
 	[Fact]
 	public void GetMapIdsFillsGapsAndBoxesTakeNumbersOnly()
 	{
+		// Without the etax folder no map can be built, and the list stays empty.
+		Get<TextBox>("textBox1").Text = "1";
+		Get<TextBox>("textBox2").Text = "3";
+		Click("button1");
+		Assert.Empty(Get<ListBox>("listBox1").Items);
+
 		TestFiles.Write(help + "etax/a.xml", "<Topic><Heading1 topicID=\"1\"/><Para topicID=\"2\"/><Para topicID=\"5\"/></Topic>");
 		Get<TextBox>("textBox1").Text = "1";
 		Get<TextBox>("textBox2").Text = "3";
@@ -97,6 +132,11 @@ public class FormTests : IDisposable
 	[Fact]
 	public void SearchInvalidTopicIdFindsFileOldAndNextIdAndReferences()
 	{
+		// Without the etax folder the check fails, and says why.
+		List<string> shown = ClickThroughMessages("ui_btn_searchInvalidTopicID");
+		Assert.Single(shown);
+		Assert.Contains("etax", shown[0]);
+
 		WriteInvalidTopicId();
 		Assert.Equal("a.xml", Get<TextBox>("txt_fileResult").Text);
 		Assert.Equal("intro", Get<TextBox>("txt_topicIDResult").Text);
@@ -195,6 +235,11 @@ public class FormTests : IDisposable
 	[Fact]
 	public void PreConversionLinkTestRowsEachRule()
 	{
+		// Without the etax folder no map can be built, and the test says so instead of running.
+		List<string> shown = ClickThroughMessages("ui_btn_preConvLinkTest");
+		Assert.Single(shown);
+		Assert.StartsWith("LinkTest error\n", shown[0]);
+
 		List<string> expected = new List<string>(BothTestsRows);
 		expected.AddRange(new[] {
 			"links.xml|13|Para|Invalid character found: '#'|intro#x",
@@ -256,8 +301,8 @@ public class FormTests : IDisposable
 		Assert.Equal(new[] { "ftb/family.xml", "etax/b.xml", "etax/a.xml" },
 			new[] { list.Items[0].SubItems[3].Text, list.Items[1].SubItems[3].Text, list.Items[2].SubItems[3].Text });
 		Call("ui_lsv_fileusage_ColumnClick", list, new ColumnClickEventArgs(0));
-		Assert.Equal(SortOrder.Ascending, list.Sorting);
-		Assert.Equal("etax/a.xml", list.Items[2].SubItems[3].Text);
+		Assert.Equal(SortOrder.Descending, list.Sorting);
+		Assert.Equal("etax/a.xml", list.Items[0].SubItems[3].Text);
 
 		string current = Environment.CurrentDirectory;
 		Environment.CurrentDirectory = work;
@@ -273,6 +318,6 @@ public class FormTests : IDisposable
 		string[] csv = File.ReadAllLines(Path.Combine(work, "C:\\FileUsageOutput.csv"));
 		Assert.Equal("Ref in TOC, Ref in Content Files, Ref in Application, File Name, Referencing Files", csv[0]);
 		Assert.Equal("True, True, True, etax/a.xml, Table of Contents|" + Path.GetFullPath(help + "etax/b.xml") + "|"
-			+ Path.GetFullPath(work + "/Source/Forms/Main.dfm") + "|", csv[3]);
+			+ Path.GetFullPath(work + "/Source/Forms/Main.dfm") + "|", csv[1]);
 	}
 }
