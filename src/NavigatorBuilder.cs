@@ -19,8 +19,7 @@ namespace etaxHelpUtility
         private bool _buildRootNodesOnly;
         private string _contentCacheFileName;
         /// <summary>
-        /// Pixel step for each nesting level of contents and index entries. writeBookTitle uses a
-        /// literal 17 rather than this field, so the two must be changed together.
+        /// Pixel step for each nesting level of contents and index entries.
         /// </summary>
         private int _indentWidth = 17;
         /// <summary>
@@ -413,8 +412,8 @@ namespace etaxHelpUtility
             writer.AddAttribute(HtmlTextWriterAttribute.Onclick, "showhide(" + currentBookID + ")");
             // The chevron image sits 3px inside each level's indent. For example, level 2 gives
             // 3+34 = 37px, and the text is padded to 17*3 = 51px.
-            writer.AddStyleAttribute("background", " transparent url(dnChev.bmp) no-repeat " + (3 + (17*indent)) +"px 0pt");
-            writer.AddStyleAttribute("padding-left", (17*(indent+1)) + "px");
+            writer.AddStyleAttribute("background", " transparent url(dnChev.bmp) no-repeat " + (3 + (_indentWidth*indent)) +"px 0pt");
+            writer.AddStyleAttribute("padding-left", (_indentWidth*(indent+1)) + "px");
             writer.RenderBeginTag(HtmlTextWriterTag.Div);
 
             // This bit makes sure that the HTML is written on one-line only
