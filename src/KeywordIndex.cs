@@ -90,40 +90,40 @@ internal class KeywordIndex
 		iterator = doXPathQuery(rdr,strExpression);
 		while(iterator.MoveNext())
 		{
-			XPathNavigator nav2=iterator.Current;
-			XPathNodeIterator children,children1;   //Two sets one for query and one for keyword element.
+			XPathNavigator queryMatch=iterator.Current;
+			XPathNodeIterator children,headings;   //children: the heading, then the keyword element; headings: the heading or its variant.
 			
 			string fileTitle="";  //title to file and keyword (Set by the file's heading)
 			string topicID="";    //topic Id attribute of current Heading Element
 
-			children = nav2.SelectChildren(headingName,ns);  //First child of query element
+			children = queryMatch.SelectChildren(headingName,ns);  //First child of query element
 			// Falls back to the "_noToC" variant when the plain heading name is absent.
-			children1 = children;   //If headingName is a match use it otherwise use a variant.
+			headings = children;   //If headingName is a match use it otherwise use a variant.
 			if(children.Count == 0)
-				children1 = nav2.SelectChildren(headingName+"_noToC",ns);  //try a variant
+				headings = queryMatch.SelectChildren(headingName+"_noToC",ns);  //try a variant
 
-			if(children1.Count !=0)
+			if(headings.Count !=0)
 			{
-				children1.MoveNext();
+				headings.MoveNext();
 				// currentFileTitle carries across matches, so Heading1 queries must run before
 				// lower headings for titles to be right.
 				if(headingName == "Heading1")
-					currentFileTitle = children1.Current.Value;
+					currentFileTitle = headings.Current.Value;
 
 				fileTitle=currentFileTitle;	
-				topicID=children1.Current.GetAttribute("topicID","");  //mapID
+				topicID=headings.Current.GetAttribute("topicID","");  //mapID
 
 
 			}
-			children=nav2.SelectChildren("Keywords",ns);  //Keyword Element (following sibling) variable is reused
+			children=queryMatch.SelectChildren("Keywords",ns);  //Keyword Element (following sibling) variable is reused
 			
 			if(children.Count != 0)
 			{			
 				children.MoveNext();
 				
-				XPathNavigator nav3 = children.Current;
+				XPathNavigator keywordsElement = children.Current;
 				
-				XPathNodeIterator Keys=nav3.SelectChildren("Keyword",ns);
+				XPathNodeIterator Keys=keywordsElement.SelectChildren("Keyword",ns);
 				for(int i=0; i < Keys.Count;i++)
 				{
 					Keys.MoveNext();
@@ -141,11 +141,9 @@ internal class KeywordIndex
 		string[] kwList;   //String list of keywords
 		string restOfKw;  //String of trailing dependent keyword
 		
-		string key=keyword;  //copies the string
-
 		// '>' nests keywords, so "tax>income>wages" files the link under wages within income
 		// within tax.
-		kwList=key.Split('>');  //seperates the dependent(s)
+		kwList=keyword.Split('>');  //seperates the dependent(s)
 		if(dest.ContainsKey(kwList[0]))  //checks to see if already exists
 		{		
 			//string[0] will always have a value.
@@ -200,7 +198,7 @@ internal class KeywordIndex
 	{
 		//Create a namespall manager to add namespace support.  
 		XmlNamespaceManager nsmgr = new XmlNamespaceManager(rdr.NameTable);
-		nsmgr.AddNamespace("hf","http://a");
+		nsmgr.AddNamespace("hf",ns);
 		
 		//Create doc object for the file being searched quick and easy way to 
 		//create a navigator for querys.
