@@ -107,7 +107,7 @@ namespace etaxHelpUtility
 								if(xmlIn.Name == "Reference")
 								{
 									xmlIn.Read();
-									string buffer = xmlIn.Name;
+									string referenceName = xmlIn.Name;
 
 									try
 									{
@@ -117,7 +117,7 @@ namespace etaxHelpUtility
 										{
 											if(refIn.IsStartElement())
 											{
-												if(refIn.Name == buffer)
+												if(refIn.Name == referenceName)
 												{
 													processString(refIn.ReadString());
 													break;
@@ -254,7 +254,6 @@ namespace etaxHelpUtility
 			// '1' marks the state before any letter bucket; keys sorted before "a" go to the
 			// "misc" array.
 			char currIndex = '1';
-			char pageIndex = '1';
 
 			bool noLetter = true;
 
@@ -272,7 +271,6 @@ namespace etaxHelpUtility
 						if (!noLetter)
 							output.WriteLine(");");
 						currIndex = 'a';
-						pageIndex = 'b';
 						output.Write("indexArray[\"" + module + "\"][\"" + currIndex + "\"]=new Array(");
 						output.Write("[\"" + item.Key.ToString().Replace("\\", "\\\\") + "\",[" + IntArrayListToString((ArrayList)item.Value) + "]]");
 					}
@@ -293,7 +291,7 @@ namespace etaxHelpUtility
 				}
 				else
 				{
-					bool flag = false;
+					bool newLetterArray = false;
 
 					// Each skipped letter gets its own empty array, so every letter from a up to
 					// the current key's first letter is defined. A key is compared with the next
@@ -301,14 +299,13 @@ namespace etaxHelpUtility
 					// an accented one) stays with the letter it sorts beside, and z is the last.
 					while (currIndex < 'z' && string.Compare(item.Key.ToString(), ((char)(currIndex + 1)).ToString(), true) >= 0)
 					{
-						flag = true;
+						newLetterArray = true;
 						output.WriteLine(");");
 						currIndex++;
-						pageIndex++;
 						output.Write("indexArray[\"" + module + "\"][\"" + currIndex + "\"]=new Array(");
 					}
 
-					if (!flag)
+					if (!newLetterArray)
 					{
 						output.Write(",");
 					}
