@@ -9,17 +9,17 @@ using System.Xml.XPath;
 internal class FileUsageReport
 {
     string sourcePath;
-    string targetFilePath;
-    string etaxSoucePath;
+    string mapFilePath;
+    string etaxSourcePath;
     string tableOfContents;
     string[] modules;
     public ArrayList ContentFiles;
-    public FileUsageReport(string sourcePath,string[] modules,string targetFilePath,string appSourcePath)
+    public FileUsageReport(string sourcePath,string[] modules,string mapFilePath,string appSourcePath)
     {
         this.sourcePath=sourcePath;  // directory to the xml content
         this.modules=modules;
-        this.targetFilePath=targetFilePath;  //destination for output file
-        etaxSoucePath=appSourcePath;  //directory of etax v2008 source
+        this.mapFilePath=mapFilePath;  //map file, read for each file's help IDs
+        etaxSourcePath=appSourcePath;  //directory of etax v2008 source
         // The platform's separator here but "/" for module folders below; both work on Windows.
         tableOfContents=sourcePath+Path.DirectorySeparatorChar+"contents.xml"; //where the table of contents is
         ContentFiles = new ArrayList();
@@ -56,8 +56,8 @@ internal class FileUsageReport
         foreach(FileUsageStats f in ContentFiles)
         {
             // Usage in the application is found through the map file, which must already exist at
-            // targetFilePath.
-            f.SearchApplication(etaxSoucePath, targetFilePath);
+            // mapFilePath.
+            f.SearchApplication(etaxSourcePath, mapFilePath);
         }
     }
 
@@ -130,15 +130,13 @@ public class FileUsageStats
     {
         string output = FullName()+'|';
         output+=UsageTOC.ToString()+'|';
-        foreach(object s in UsageContentFiles)
+        foreach(string f in UsageContentFiles)
         {
-            string f = (string)s;
             output+=f + ',';
         }
         output+='|';
-        foreach(object s in UsageApplication)
+        foreach(string f in UsageApplication)
         {
-            string f = (string)s;
             output+= f + ',';
         }
         return output;
@@ -211,7 +209,7 @@ public class FileUsageStats
     public void GetHelpIds(string helpMappingsFile)
     {
         HelpIds.Clear();
-        string str=null;
+        string url=null;
         XmlTextReader helpReader = new XmlTextReader(helpMappingsFile);
         helpReader.XmlResolver =null;
 
@@ -219,15 +217,15 @@ public class FileUsageStats
         {
             if(helpReader.IsStartElement())
             {
-                str=helpReader.GetAttribute("url");
+                url=helpReader.GetAttribute("url");
 
                 //If string is not empty 
-                if( (str!=null) && (str!= ""))
+                if( (url!=null) && (url!= ""))
                 {
                     // A url without '#' gives IndexOf -1 and Substring throws.
-                    if(( str.Substring(0,str.IndexOf('#'))==this.FullName()))
+                    if(( url.Substring(0,url.IndexOf('#'))==this.FullName()))
                     {
-                        HelpIds.Add(str.Substring(str.IndexOf('#')+1));
+                        HelpIds.Add(url.Substring(url.IndexOf('#')+1));
                     }
                 }
             }
