@@ -47,16 +47,16 @@ internal class HelpMapping
 		//Document Heading
 		outPutMapNav.WriteStartElement("mapping");
 		
-		foreach(string str in modules)
+		foreach(string module in modules)
 		{
 			//grouping of map id
 			outPutMapNav.WriteStartElement("module");
 
 			//Set module type
-			outPutMapNav.WriteAttributeString("module",str);		
+			outPutMapNav.WriteAttributeString("module",module);		
 			
 			//Create a directory based on the modules[] and sourcePath.
-			DirectoryInfo dir = new DirectoryInfo(sourcePath+"/"+str);
+			DirectoryInfo dir = new DirectoryInfo(sourcePath+"/"+module);
 			
 			//We are only after content files so just find xml.
 			FileInfo[] files = dir.GetFiles("*.xml");
@@ -67,7 +67,7 @@ internal class HelpMapping
 			foreach(FileInfo file in files)
 			{
 				//set filename
-				filename=str+"/"+file.Name;
+				filename=module+"/"+file.Name;
 					
 				//create stream to read files
 				using XmlTextReader reader = new XmlTextReader(file.FullName);
@@ -104,7 +104,7 @@ internal class HelpMapping
 				{
 					// Imported files are read from their source module but listed under the target
 					// module, so one ID may appear twice in the map.
-					if(iFile.toModule == str)
+					if(iFile.toModule == module)
 					{
 						filename=iFile.fromModule+"/"+iFile.filename;
 						using XmlTextReader reader = new XmlTextReader(sourcePath+"/"+iFile.fromModule+"/"+iFile.filename);

@@ -9,7 +9,7 @@ public class SearchUtilities
     public static bool FileContainsStr(string file, string txtToSearch)
     {   
         StreamReader sr = File.OpenText(file);
-        bool str=false;
+        bool found=false;
 
         string s=null;
         int index=-1;
@@ -19,12 +19,12 @@ public class SearchUtilities
             index = s.IndexOf(txtToSearch,0);
             if(index >= 0)
             {
-                str=true;
+                found=true;
                 sr.Close();
                 break;
             }
         }
         sr.Close();
-        return str;
+        return found;
     }
 }
