@@ -37,9 +37,9 @@ namespace etaxHelpUtility
             etaxSourcePath = ConfigurationManager.AppSettings["etaxSourcePath"];
             // Configuration sections are cast directly. A missing section returns null and throws
             // later, when it is first used.
-            impMapIds = (importedMapIds)ConfigurationManager.GetSection("importedMapIds");
-            modules = (etaxModules)ConfigurationManager.GetSection("etaxModules");
-            otherConfig otherconfig = (otherConfig)ConfigurationManager.GetSection("otherConfig");
+            impMapIds = (importedMapIds)ConfigurationManager.GetSection(ImportedMapIdsSectionHandler.SECTION_NAME);
+            modules = (etaxModules)ConfigurationManager.GetSection(EtaxModulesConfigSectionHandler.SECTION_NAME);
+            otherConfig otherconfig = (otherConfig)ConfigurationManager.GetSection(OtherConfigSectionHandler.SECTION_NAME);
             queries = new SortedList();
             for (int i = 0; i < otherconfig.keywordQueries.Length; i++)
             {
@@ -107,10 +107,10 @@ namespace etaxHelpUtility
             }
         }
 
-        public static void hideConsoleWindow(string title) {
+        public static void hideConsoleWindow(string className) {
             // The console window's text is this console's title, so a console window of another
             // program is not taken for it.
-            IntPtr consoleHandle = FindWindow(title, Console.Title);
+            IntPtr consoleHandle = FindWindow(className, Console.Title);
             if (consoleHandle != IntPtr.Zero) {
                 //The command window has been found, hide it.
                 ShowWindow(consoleHandle, 0);
