@@ -24,15 +24,15 @@ public class EtaxModulesConfigSectionHandler : IConfigurationSectionHandler
 	public const string SECTION_NAME = "etaxModules";
 	public object Create(object parent, object configContext, XmlNode section)
 	{
-		string name;
+		string sectionXml;
 		// The whole section is serialized back to text so XmlSerializer can read it; the root
 		// element name must match the class name etaxModules.
-		name = section.SelectSingleNode("//etaxModules").OuterXml;
+		sectionXml = section.SelectSingleNode("//etaxModules").OuterXml;
 		etaxModules emList = null;
-		if (name != string.Empty || name != null)
+		if (sectionXml != string.Empty || sectionXml != null)
 		{
 			XmlSerializer ser = new XmlSerializer(typeof(etaxModules));	
-			MemoryStream s = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(name));
+			MemoryStream s = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(sectionXml));
 			s.Position = 0;
 			emList = (etaxModules)ser.Deserialize(s);
 		}

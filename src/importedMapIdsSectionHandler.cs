@@ -36,15 +36,15 @@ public class ImportedMapIdsSectionHandler : IConfigurationSectionHandler
 	public const string SECTION_NAME = "importedMapIds";
 	public object Create(object parent, object configContext, XmlNode section)
 	{
-		string name;
+		string sectionXml;
 		// A missing section node makes SelectSingleNode return null, and OuterXml then throws
 		// before deserialization.
-		name = section.SelectSingleNode("//importedMapIds").OuterXml;
+		sectionXml = section.SelectSingleNode("//importedMapIds").OuterXml;
 		importedMapIds impMaps = null;
-		if (name != string.Empty || name != null)
+		if (sectionXml != string.Empty || sectionXml != null)
 		{
 			XmlSerializer ser = new XmlSerializer(typeof(importedMapIds));	
-			MemoryStream s = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(name));
+			MemoryStream s = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(sectionXml));
 			s.Position = 0;
 			impMaps = (importedMapIds)ser.Deserialize(s);
 		}

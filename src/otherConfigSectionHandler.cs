@@ -27,15 +27,15 @@ public class OtherConfigSectionHandler : IConfigurationSectionHandler
 	public const string SECTION_NAME = "otherConfig";
 	public object Create(object parent, object configContext, XmlNode section)
 	{
-		string name;
+		string sectionXml;
 		// Reads the section's outer XML and deserializes it, so an unknown element inside is
 		// ignored rather than rejected.
-		name = section.SelectSingleNode("//otherConfig").OuterXml;
+		sectionXml = section.SelectSingleNode("//otherConfig").OuterXml;
 		otherConfig otConfig = null;
-		if (name != string.Empty || name != null)
+		if (sectionXml != string.Empty || sectionXml != null)
 		{
 			XmlSerializer ser = new XmlSerializer(typeof(otherConfig));	
-			MemoryStream s = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(name));
+			MemoryStream s = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(sectionXml));
 			s.Position = 0;
 			otConfig = (otherConfig)ser.Deserialize(s);
 		}
