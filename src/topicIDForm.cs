@@ -115,7 +115,7 @@ namespace etaxHelpUtility
 				{
 					// int.Parse also rejects numbers beyond the Int32 range, so those are refused
 					// too.
-					int test = int.Parse(value);
+					int.Parse(value);
 				} 
 				catch(Exception)
 				{
@@ -935,12 +935,11 @@ namespace etaxHelpUtility
 
 			foreach (string item in cLB_results.CheckedItems)
 			{
-				//Break checked items into file name (f), line num (n) and matched text(m)
+				//Break checked items into file name, line num and matched text; the line itself is last
 				string[] values = item.Split(null, 4);
-				string f = values[0];
-				int n = int.Parse(values[1]);
-				string l = values[2];
-				string m = values[3];
+				string fileName = values[0];
+				int lineToReplace = int.Parse(values[1]);
+				string matchedText = values[2];
 				string findValue = txt_topicIDResult.Text;
 				string replaceValue;
 				if (rad_oldMapID.Checked)
@@ -967,17 +966,17 @@ namespace etaxHelpUtility
 				string filePath;
 				// sourcePath is joined here without a separator, so it must end with one. Contents
 				// files are at the root and other files are in the module subdirectory.
-				if (f.EndsWith("contents.xml"))
+				if (fileName.EndsWith("contents.xml"))
 				{
-					filePath = sourcePath + f;
+					filePath = sourcePath + fileName;
 				}
 				else
 				{
-					filePath = sourcePath + lbl_module.Text + Path.DirectorySeparatorChar + f;
+					filePath = sourcePath + lbl_module.Text + Path.DirectorySeparatorChar + fileName;
 				}
-				// The whole file is copied to temp.xml with only line n altered, then swapped in.
-				// The file must not change between search and replace, or n points at the wrong
-				// line.
+				// The whole file is copied to temp.xml with only lineToReplace altered, then swapped
+				// in. The file must not change between search and replace, or lineToReplace points
+				// at the wrong line.
 				string tempFilePath = sourcePath + "temp.xml";
 				StreamReader sReader = null;
 				StreamWriter sWriter = null;
@@ -990,36 +989,36 @@ namespace etaxHelpUtility
 					while ((line = sReader.ReadLine()) != null)
 					{
 						lineNum ++;
-						if (lineNum != n)
+						if (lineNum != lineToReplace)
 						{
 							sWriter.WriteLine(line);
 						}
 						else
 						{
-							string replaceValue1;
-							string replaceValue2;
+							string replacedLine;
+							string replacedMatch;
 							// Contents text becomes a full module/file#mapID path. For example,
 							// module "mod", file "a.xml" and map ID 1005 turn ">tid<" into
 							// ">mod/a.xml#1005<". Link attributes get the same path prefixed with
 							// "../". Other matches swap only the id.
-							if (l == ">" + findValue + "<")
+							if (matchedText == ">" + findValue + "<")
 							{
-								replaceValue2 = l.Replace(findValue, lbl_module.Text + "/" + txt_fileResult.Text + "#" + replaceValue);
+								replacedMatch = matchedText.Replace(findValue, lbl_module.Text + "/" + txt_fileResult.Text + "#" + replaceValue);
 							}
 								//DEVNOTE: Ugly, but works
-							else if (l == "link=\"" + findValue + "\"")
+							else if (matchedText == "link=\"" + findValue + "\"")
 							{
-								replaceValue2 = l.Replace(findValue, "../" + lbl_module.Text + "/" + txt_fileResult.Text + "#" + replaceValue);
+								replacedMatch = matchedText.Replace(findValue, "../" + lbl_module.Text + "/" + txt_fileResult.Text + "#" + replaceValue);
 							}
 								//END DEVNOTE
 							else
 							{
-								replaceValue2 = l.Replace(findValue, replaceValue);
+								replacedMatch = matchedText.Replace(findValue, replaceValue);
 							}
 							// Every occurrence of the matched text on that line is replaced, not
 							// just the first.
-							replaceValue1 = line.Replace(l, replaceValue2);
-							sWriter.WriteLine(replaceValue1);
+							replacedLine = line.Replace(matchedText, replacedMatch);
+							sWriter.WriteLine(replacedLine);
 						}
 					}
 					sReader.Close();
@@ -1629,8 +1628,6 @@ namespace etaxHelpUtility
 			// The sorter is kept between clicks, so a second click on its column reverses the order.
 			ListViewSorter sorter = ui_lsv_fileusage.ListViewItemSorter as ListViewSorter ?? new ListViewSorter();
 			ui_lsv_fileusage.ListViewItemSorter = sorter;
-			if(!(ui_lsv_fileusage.ListViewItemSorter is ListViewSorter)) return;
-			sorter = (ListViewSorter)ui_lsv_fileusage.ListViewItemSorter;
 			if(sorter.LastSort==e.Column) {
 				if(ui_lsv_fileusage.Sorting==SortOrder.Ascending) 
 					ui_lsv_fileusage.Sorting=SortOrder.Descending;
